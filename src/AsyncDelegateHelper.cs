@@ -168,6 +168,9 @@ namespace IxmeZo.Utility.ServerUtil
                         double dSec = (double)lMSec / 1000;
                         string msg = "Timeout warning: " + functionName + " function took " +
                             dSec.ToString(".###") + " seconds to complete.";
+                        if (null == eventLog)
+                            SetupEventLog();
+                        eventLog.WriteEntry(msg, EventLogEntryType.Warning);
                     }
                 }
                 if (null != eventLog)

@@ -358,6 +358,7 @@ namespace IxmeZo.Utility.ServerUtil
                     {
                         sw.WriteLine("<Settings>");
                         sw.WriteLine("  <Port>" + Constants.TRANSFER_QUEUE_SERVICE_PORT + "</Port>");
+                        sw.WriteLine("  <Timeout>" + Constants.TRANSFER_QUEUE_TIMEOUT + "</Timeout>");
                         sw.WriteLine("</Settings>");
                         sw.Close();
                     }

@@ -31,6 +31,11 @@ namespace IxmeZo.Utility.ServerUtil.Tests
 				Directory.Delete(root, true);
 		}
 
+		public static TheoryData<string> Kinds = new TheoryData<string>
+		{
+			"StorageUtility", "TransferQueue", "AppService", "SANConfig", "CatchServerMonitor"
+		};
+
 		// The file, its elements and their defaults for each of the five settings methods.
 		private static string FileOf(string kind)
 		{
@@ -124,11 +129,7 @@ namespace IxmeZo.Utility.ServerUtil.Tests
 		}
 
 		[Theory]
-		[InlineData("StorageUtility")]
-		[InlineData("TransferQueue")]
-		[InlineData("AppService")]
-		[InlineData("SANConfig")]
-		[InlineData("CatchServerMonitor")]
+		[MemberData(nameof(Kinds))]
 		public void ReadsTheValuesInTheFile(string kind)
 		{
 			string[] values = ElementsOf(kind).Select((e, i) => "Timeout" == e ? "7" : (1001 + i).ToString()).ToArray();
@@ -141,11 +142,7 @@ namespace IxmeZo.Utility.ServerUtil.Tests
 		}
 
 		[Theory]
-		[InlineData("StorageUtility")]
-		[InlineData("TransferQueue")]
-		[InlineData("AppService")]
-		[InlineData("SANConfig")]
-		[InlineData("CatchServerMonitor")]
+		[MemberData(nameof(Kinds))]
 		public void MissingFileAndFolderAreCreatedWithDefaultsThatReadBackUnchanged(string kind)
 		{
 			Constants.STR_SETTING_FILES_DIR = Path.Combine(root, "new");
@@ -179,11 +176,7 @@ namespace IxmeZo.Utility.ServerUtil.Tests
 		}
 
 		[Theory]
-		[InlineData("StorageUtility")]
-		[InlineData("TransferQueue")]
-		[InlineData("AppService")]
-		[InlineData("SANConfig")]
-		[InlineData("CatchServerMonitor")]
+		[MemberData(nameof(Kinds))]
 		public void MissingElementsAreAppended(string kind)
 		{
 			File.WriteAllText(PathOf(kind), "<Settings><Other>1</Other></Settings>");

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Threading;
 using System.Runtime.Remoting;
+using System.Runtime.ExceptionServices;
 
 namespace IxmeZo.Utility.ServerUtil
 {
@@ -119,7 +120,7 @@ namespace IxmeZo.Utility.ServerUtil
 
 				exceptionThrown = true;
 
-				throw ex;
+				ExceptionDispatchInfo.Capture(ex).Throw();
 			}
 			else
 			{

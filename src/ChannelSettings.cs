@@ -709,13 +709,16 @@ namespace IxmeZo.Utility.ServerUtil
                                 // Check if the timeout is valid
                                 int time = int.Parse(timeoutNode.InnerText);
                                 // Any value below 1 returns -1, meaning no timeout, and the
-                                // element is written back as "-1".
+                                // element is written back as "-1" unless it already holds it.
                                 if (time < 1)
                                 {
                                     // 0 is no timeout.
                                     timeout = -1;
-                                    timeoutNode.InnerText = "-1";
-                                    modified = true;
+                                    if (-1 != time)
+                                    {
+                                        timeoutNode.InnerText = "-1";
+                                        modified = true;
+                                    }
                                 }
                                 else
                                 {

@@ -30,18 +30,17 @@ namespace IxmeZo.Utility.ServerUtil
         /// <param name="source">Event logger source</param>
         public void CreateLog(string source)
         {
-            bool canCreateLog = false;
+            bool sourceExists = false;
 
             try
             {
-                // true here means the source already exists. A SecurityException, raised when some
-                // logs cannot be searched without higher rights, is treated as "not found", so
-                // creation is still attempted.
-                canCreateLog = EventLog.SourceExists(source);
+                // A SecurityException, raised when some logs cannot be searched without higher
+                // rights, is treated as "not found", so creation is still attempted.
+                sourceExists = EventLog.SourceExists(source);
             }
             catch (SecurityException)
             {
-                canCreateLog = false;
+                sourceExists = false;
             }
 
             //Try creating the source if it doesn't exist.
@@ -49,7 +48,7 @@ namespace IxmeZo.Utility.ServerUtil
             {
                 // Only SecurityException is caught. Other failures from CreateEventSource reach
                 // the caller.
-                if (!canCreateLog)
+                if (!sourceExists)
                     EventLog.CreateEventSource(source, "Application");
             }
             catch (SecurityException)

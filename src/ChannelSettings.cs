@@ -588,12 +588,12 @@ namespace IxmeZo.Utility.ServerUtil
                 try
                 {
                     // Try to parse the content of the config file
-                    XmlDocument appDoc = new XmlDocument();
-                    appDoc.Load(configFile);
+                    XmlDocument sanDoc = new XmlDocument();
+                    sanDoc.Load(configFile);
 
                     // This is null unless the root element is Settings. The file is then deleted
                     // and recreated below.
-                    System.Xml.XmlNode selectNode = appDoc.DocumentElement.SelectSingleNode("/Settings");
+                    System.Xml.XmlNode selectNode = sanDoc.DocumentElement.SelectSingleNode("/Settings");
                     //Delete the file if it doesn't contain Settings element
                     if (selectNode == null)
                     {
@@ -621,7 +621,7 @@ namespace IxmeZo.Utility.ServerUtil
                         if (portNode == null)
                         {
                             // Create the node, setting it to the default value
-                            portNode = appDoc.CreateElement("Port1");
+                            portNode = sanDoc.CreateElement("Port1");
                             portNode.InnerText = Constants.SAN_SERVER_HTTP_PORT.ToString();
                             portNode = selectNode.AppendChild(portNode);
                             modified = true;
@@ -659,7 +659,7 @@ namespace IxmeZo.Utility.ServerUtil
                         if (port2Node == null)
                         {
                             // Create the node, setting it to the default value
-                            port2Node = appDoc.CreateElement("Port2");
+                            port2Node = sanDoc.CreateElement("Port2");
                             port2Node.InnerText = Constants.SAN_SERVER_TCP_PORT.ToString();
                             port2Node = selectNode.AppendChild(port2Node);
                             modified = true;
@@ -697,7 +697,7 @@ namespace IxmeZo.Utility.ServerUtil
                         if (timeoutNode == null)
                         {
                             // Create the node, setting it to the default value
-                            timeoutNode = appDoc.CreateElement("Timeout");
+                            timeoutNode = sanDoc.CreateElement("Timeout");
                             timeoutNode.InnerText = Constants.SAN_SERVER_TIMEOUT.ToString();
                             timeoutNode = selectNode.AppendChild(timeoutNode);
                             modified = true;
@@ -745,7 +745,7 @@ namespace IxmeZo.Utility.ServerUtil
                         // Write the content out to disk
                         if (modified)
                         {
-                            appDoc.Save(configFile);
+                            sanDoc.Save(configFile);
                             evt_logger.Write("The config file '" + configFile + "' contained an invalid format which has been corrected.", EventLogger.EventSeverity.EventWarning);
                         }
                     }

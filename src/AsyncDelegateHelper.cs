@@ -163,7 +163,7 @@ namespace IxmeZo.Utility.ServerUtil
                     double dLimit = 3000;
                     if (-1 != timeout)
                         // set limit to 3/4 the timeout time or 10 seconds, whichever is smaller
-                        dLimit = Math.Min((double)timeout * 0.75, 10000);
+                        dLimit = Math.Min(timeout * 0.75, 10000);
                     if (lMSec > dLimit)
                     {
                         double dSec = (double)lMSec / 1000;

@@ -69,7 +69,7 @@ namespace IxmeZo.Utility.ServerUtil
 				foreach (AssetProperty assetEnum in Enum.GetValues(typeof(AssetProperty)))
 				{
 					// skip unselected enums, 'None' and 'All'
-					if ((((ulong)assetEnum) == 0) || 
+					if (AssetProperty.None == assetEnum || 
 						AssetProperty.All == assetEnum || 
 						((assetEnum & assetProperty) != assetEnum))
 						continue;
@@ -88,7 +88,7 @@ namespace IxmeZo.Utility.ServerUtil
 				foreach (ChannelProperty channelEnum in Enum.GetValues(typeof(ChannelProperty)))
 				{
 					// skip unselected enums, 'None' and 'All'
-					if ((((ulong)channelEnum) == 0) || 
+					if (ChannelProperty.None == channelEnum || 
 						ChannelProperty.All == channelEnum || 
 						((channelEnum & channelProperty) != channelEnum))
 						continue;
@@ -106,7 +106,7 @@ namespace IxmeZo.Utility.ServerUtil
 				foreach (VideoResourceProperty resourceEnum in Enum.GetValues(typeof(VideoResourceProperty)))
 				{
 					// skip unselected enums, 'None' and 'All'
-					if ((((ulong)resourceEnum) == 0) || 
+					if (VideoResourceProperty.None == resourceEnum || 
 						VideoResourceProperty.All == resourceEnum || 
 						((resourceEnum & resourceProperty) != resourceEnum))
 						continue;
@@ -124,7 +124,7 @@ namespace IxmeZo.Utility.ServerUtil
 				foreach (AudioResourceProperty resourceEnum in Enum.GetValues(typeof(AudioResourceProperty)))
 				{
 					// skip unselected enums, 'None' and 'All'
-					if ((((ulong)resourceEnum) == 0) || 
+					if (AudioResourceProperty.None == resourceEnum || 
 						AudioResourceProperty.All == resourceEnum || 
 						((resourceEnum & resourceProperty) != resourceEnum))
 						continue;
@@ -142,7 +142,7 @@ namespace IxmeZo.Utility.ServerUtil
 				foreach (TimecodeResourceProperty resourceEnum in Enum.GetValues(typeof(TimecodeResourceProperty)))
 				{
 					// skip unselected enums, 'None' and 'All'
-					if ((((ulong)resourceEnum) == 0) || 
+					if (TimecodeResourceProperty.None == resourceEnum || 
 						TimecodeResourceProperty.All == resourceEnum || 
 						((resourceEnum & resourceProperty) != resourceEnum))
 						continue;
@@ -160,7 +160,7 @@ namespace IxmeZo.Utility.ServerUtil
 				foreach (GPIResourceProperty resourceEnum in Enum.GetValues(typeof(GPIResourceProperty)))
 				{
 					// skip unselected enums, 'None' and 'All'
-					if ((((ulong)resourceEnum) == 0) || 
+					if (GPIResourceProperty.None == resourceEnum || 
 						GPIResourceProperty.All == resourceEnum || 
 						((resourceEnum & resourceProperty) != resourceEnum))
 						continue;
